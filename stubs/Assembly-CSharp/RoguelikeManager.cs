@@ -51,7 +51,7 @@ public class RoguelikeManager : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void ConfirmLevelUpSelection()
     {
-        CharactersWaitingForLevelUp.RemoveAt(0);
+        if (CharactersWaitingForLevelUp.Count > 0) CharactersWaitingForLevelUp.RemoveAt(0);
         if (CharactersWaitingForLevelUp.Count > 0) OpenSkillSelectWindow(CharactersWaitingForLevelUp[0], false);
         else Close();
     }
