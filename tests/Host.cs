@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using FollowUpMod;
 using UnityEngine;
 using Xunit;
 
@@ -53,6 +52,7 @@ internal sealed class World
         };
         Burst2Flame.Game.Instance = new Burst2Flame.Game { RoguelikeModeActive = roguelike };
         GameLogic.instance = new GameLogic();
+        // The session starts before its lobby exists, so starting it publishes nothing.
         SteamManager.instance = null;
         Root.PlayingMultiplayer = multiplayer;
         SteamManager.instance = new SteamManager { CurrentLobby = Lobby };
