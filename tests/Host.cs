@@ -11,13 +11,12 @@ namespace FollowUpMod.Tests;
 /// <summary>Loads the plug-in once, as the example does for BepInEx and Unity.</summary>
 internal static class Host
 {
-    internal static readonly string DiagPath = Path.Combine(BepInEx.Paths.BepInExRootPath, "FollowUpMod.diag.log");
     internal static string LoadOutput;
     internal static readonly GameObject Manager = Load();
 
     private static GameObject Load()
     {
-        File.Delete(DiagPath);
+        File.Delete(FollowUpMod.Diag.Path);
         var console = Console.Out;
         var output = new StringWriter();
         Console.SetOut(output);
@@ -29,7 +28,7 @@ internal static class Host
         return manager;
     }
 
-    internal static string Diag() { return File.ReadAllText(DiagPath); }
+    internal static string Diag() { return File.ReadAllText(FollowUpMod.Diag.Path); }
 }
 
 /// <summary>A fresh game session: the game's singletons, a Steam lobby and a started RoguelikeManager.</summary>

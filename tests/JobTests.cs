@@ -162,6 +162,7 @@ public class JobTests
     [Fact]
     public void LevelProbe_WritesOnlyTheFirstThreeReads()
     {
+        Assert.NotNull(Host.Manager);
         var hero = World.Hero("Bia", 3);
         for (int read = 0; read < 4; read++) Assert.Equal(3, hero.Level);
         var diag = Host.Diag();
