@@ -1,5 +1,4 @@
 using Burst2Flame;
-using Burst2Flame.Observable;
 using Steamworks.Data;
 using UnityEngine;
 
@@ -21,14 +20,14 @@ namespace FollowUpMod
             {
                 var root = NetworkingManager.Instance != null &&
                            NetworkingManager.Instance.NetworkManager != null
-                    ? ((Observer<Root>)NetworkingManager.Instance.NetworkManager).Root
+                    ? NetworkingManager.Instance.NetworkManager.Root
                     : null;
                 multiplayer = root != null && root.PlayingMultiplayer;
                 roguelike = Game.Instance != null && Game.Instance.RoguelikeModeActive;
                 // Lobby is a struct, so the nullable form separates "no Steam manager" from a
                 // lobby value.
                 Lobby? lobby = SteamManager.instance == null
-                    ? (Lobby?)null
+                    ? null
                     : SteamManager.instance.CurrentLobby;
                 // Only whether the key is non-empty matters; its value is not read.
                 announcesRule = lobby.HasValue &&
