@@ -31,7 +31,7 @@ namespace FollowUpMod
                     : SteamManager.instance.CurrentLobby;
                 // Only whether the key is non-empty matters; its value is not read.
                 announcesRule = lobby.HasValue &&
-                                !string.IsNullOrEmpty(lobby.Value.GetData("followup.level"));
+                                !string.IsNullOrEmpty(lobby.Value.GetData(CoopLevelPolicy.LobbyKey));
             }
             catch (System.Exception ex)
             {
