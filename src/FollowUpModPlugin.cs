@@ -42,8 +42,8 @@ public sealed class FollowUpModPlugin : BaseUnityPlugin
             {
                 // The argument types pick the exact overload. A null result means the type has no
                 // such method.
-                var target_method = AccessTools.Method(target, methodName, args);
-                if (target_method == null)
+                var targetMethod = AccessTools.Method(target, methodName, args);
+                if (targetMethod == null)
                 {
                     failed.Add(label + ":alvo-ausente");
                     Diag.Write("ALVO AUSENTE " + label + " (" + target.Name + "." + methodName + ")");
@@ -52,7 +52,7 @@ public sealed class FollowUpModPlugin : BaseUnityPlugin
                 // Prefix and Postfix are looked up by name, and either may be absent.
                 var pre = AccessTools.Method(patchClass, "Prefix");
                 var post = AccessTools.Method(patchClass, "Postfix");
-                var result = HarmonyInstance.Patch(target_method,
+                var result = HarmonyInstance.Patch(targetMethod,
                     prefix: pre == null ? null : new HarmonyMethod(pre),
                     postfix: post == null ? null : new HarmonyMethod(post));
                 // Counts patched targets. The "/8" in the summary matches the eight Manual calls
@@ -117,8 +117,7 @@ public sealed class FollowUpModPlugin : BaseUnityPlugin
         try
         {
             // Ownership is matched against Guid, the id this Harmony instance was created with.
-            var patchedMethods = HarmonyInstance.GetPatchedMethods();
-            foreach (MethodBase m in patchedMethods)
+            foreach (MethodBase m in HarmonyInstance.GetPatchedMethods())
             {
                 var info = Harmony.GetPatchInfo(m);
                 if (info == null) continue;
