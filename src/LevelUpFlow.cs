@@ -37,7 +37,7 @@ internal static class LevelUpOrderPatch
                 }
             }
 
-            var ordered = new System.Collections.Generic.List<LevelUpStage>
+            var ordered = new List<LevelUpStage>
             {
                 LevelUpStage.Skills,
                 LevelUpStage.Items,
