@@ -1,6 +1,5 @@
 using Burst2Flame;
 using Steamworks.Data;
-using UnityEngine;
 
 namespace FollowUpMod
 {

@@ -1,5 +1,3 @@
-using UnityEngine;
-
 namespace FollowUpMod
 {
     // Gate da seleção de personagem: em sessão cooperativa roguelike, promove o

@@ -67,8 +67,3 @@ namespace BepInEx.Logging
         }
     }
 }
-
-namespace BepInEx.Configuration
-{
-    public sealed class ConfigFile { }
-}
