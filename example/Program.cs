@@ -10,4 +10,4 @@ manager.SendMessage("Start");
 Time.unscaledDeltaTime = 1;
 for (float elapsed = 0; elapsed <= 20; elapsed += Time.unscaledDeltaTime) manager.SendMessage("Update");
 manager.SendMessage("OnDestroy");
-Console.WriteLine("Diagnostico: " + System.IO.Path.Combine(BepInEx.Paths.BepInExRootPath, "FollowUpMod.diag.log"));
+Console.WriteLine("Diagnostico: " + Diag.Path);
